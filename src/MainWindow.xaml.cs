@@ -1043,6 +1043,8 @@ namespace acServerManager
             IniData res = new IniData();
             res.Configuration.AssigmentSpacer = "";
             parser.Parser.Configuration.AssigmentSpacer = "";
+            // A missing FRONT_ section reads as null, which ends the scan below.
+            parser.Parser.Configuration.AllowCreateSectionsOnFly = false;
 
             // first: for each car
             foreach (DirectoryInfo folder in folders)

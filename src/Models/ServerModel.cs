@@ -1413,6 +1413,8 @@ namespace acServerManager.Models
                 List<CarModel> selectedCars = new List<CarModel>();
                 FileIniDataParser fileIniData = new FileIniDataParser();
                 fileIniData.Parser.Configuration.AssigmentSpacer = "=";
+                // A missing section reads as null, which the checks below rely on.
+                fileIniData.Parser.Configuration.AllowCreateSectionsOnFly = false;
                 IniData parsedDatas = fileIniData.ReadFile(config.FullName);
                 if (parsedDatas[Ini.SEC_SERVER] != null)
                 {
