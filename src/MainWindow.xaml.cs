@@ -1817,7 +1817,13 @@ namespace acServerManager
             ServerModel serverconfig = (ServerModel)this.DataContext;
             if (lstFixedSetups.SelectedItem != null)
             {
-                serverconfig.FixedSetups.Remove((FixedSetupModel)lstFixedSetups.SelectedItem);
+                // Taken first: removing it from the bound list clears the selection.
+                FixedSetupModel setup = (FixedSetupModel)lstFixedSetups.SelectedItem;
+                serverconfig.FixedSetups.Remove(setup);
+                foreach (CarModel car in serverconfig.CarsValues)
+                {
+                    car.CarFixedSetups.Remove(setup);
+                }
             }
         }
 
@@ -1967,6 +1973,7 @@ namespace acServerManager
                         internalData.Configuration.AssigmentSpacer = "";
                         IniData externalData = parser.ReadFile(serverFolder[id].FullName + "\\" + file.Name);
                         externalData.Configuration.AssigmentSpacer = "";
+                        externalData.Configuration.AllowCreateSectionsOnFly = false;
 
                         // Ports and admin password are kept from the destination so a copied image
                         // does not change how each server is reached.

@@ -1045,6 +1045,7 @@ namespace acServerManager.Models
             foreach (CarModel ccc in CarsValues)
             {
                 ccc.IsChecked = false;
+                ccc.CarFixedSetups.Clear();
             }
             if (TracksValues.Count > 0)
             {
@@ -1232,6 +1233,7 @@ namespace acServerManager.Models
                     FixedSetups.RemoveAt(i);
                 }
             }
+            cm.CarFixedSetups.Clear();
         }
         public void editTyres(string shortname, bool value)
         {

@@ -238,6 +238,31 @@ namespace acServerManager.Tests
         }
 
         [Fact]
+        public void removedOrEarlierFixedSetupsLeaveTheirCar()
+        {
+            ServerModel sm = game.createServer();
+            GameFolder.check(sm, "car_a");
+            sm.FixedSetups.Add(new FixedSetupModel(new FileInfo(game.write("setups/race.ini", "[CAR]\nMODEL=car_a\n")), sm, true));
+            GameFolder.addEntry(sm, "car_a", "red").HasFixedSetup = true;
+            PresetModel preset = new PresetModel(game.presetFolder("SERVER_01"));
+            Assert.Equal("", sm.saveConfig(preset));
+
+            ServerModel loaded = game.createServer();
+            CarModel a = GameFolder.car(loaded, "car_a");
+            loaded.loadConfig(preset);
+            loaded.removeFixedSetups(a);
+            Assert.Empty(a.CarFixedSetups);
+
+            loaded.loadConfig(preset);
+            Assert.Single(a.CarFixedSetups);
+            loaded.resetServer();
+            Assert.Empty(a.CarFixedSetups);
+            GameFolder.check(loaded, "car_a");
+            GameFolder.addEntry(loaded, "car_a", "red").HasFixedSetup = true;
+            Assert.Equal("CAR_0\n", loaded.areFixedSetupsOK());
+        }
+
+        [Fact]
         public void maxClientsFollowsTheTrackPitsAndGivesTheBandwidth()
         {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
