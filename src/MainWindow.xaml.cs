@@ -467,9 +467,7 @@ namespace acServerManager
 
                 if (checkSel)
                 {
-                    // The bound stops at Count - 1, so the last skin is never tested in this
-                    // direction.
-                    for (int i = 0; i < serverconfig.SkinsValues.Count - 1; i++)
+                    for (int i = 0; i < serverconfig.SkinsValues.Count; i++)
                     {
                         if (serverconfig.SkinsValues[i].Car.Equals(serverconfig.SelectedCarModel))
                         {
@@ -716,7 +714,7 @@ namespace acServerManager
                 // creating a new preset
                 config = new FileInfo(mainDirectory.FullName + "\\server\\ctemp.tmp");
                 entry = new FileInfo(mainDirectory.FullName + "\\server\\etemp.tmp");
-                serverconfig.saveConfig(config, entry);
+                err = serverconfig.saveConfig(config, entry);
 
                 PresetModel newPreset = createPreset(config, entry);
                 if (newPreset != null && newPreset.Name != "")

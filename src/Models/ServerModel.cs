@@ -1176,9 +1176,7 @@ namespace acServerManager.Models
             if (ks_tyres != null)
             foreach (var sec in ks_tyres.Sections)
             {
-                // The section name is lowered but the folder name is not, so a match needs a
-                // folder name in lower case.
-                if (sec.SectionName.ToLower() == cm.Folder.Name)
+                if (sec.SectionName.ToLower() == cm.Folder.Name.ToLower())
                 {
                     foreach (var t in sec.Keys)
                     {
@@ -1194,7 +1192,7 @@ namespace acServerManager.Models
             if (mod_tyres != null)
                 foreach (var sec in mod_tyres.Sections)
                 {
-                    if (sec.SectionName.ToLower() == cm.Folder.Name)
+                    if (sec.SectionName.ToLower() == cm.Folder.Name.ToLower())
                     {
                         foreach (var t in sec.Keys)
                         {
@@ -2226,8 +2224,7 @@ namespace acServerManager.Models
             return error;
         }
         /// <summary>
-        /// An empty string means valid. The keys are the names the view binds; the race lap and
-        /// race time rules use the special names "ccRaceLap" and "ccTimedRaceTime".
+        /// An empty string means valid. The keys are the names the view binds.
         /// </summary>
         string IDataErrorInfo.this[string columnName]
         {
@@ -2304,13 +2301,13 @@ namespace acServerManager.Models
                         if (QualifyTime < 1 && Qualify)
                             result = "The time of Qualify session must be equal or greater than 1";
                         break;
-                    case "ccRaceLap":
+                    case "RaceLap":
                         // The lap range applies only when the race is on and not timed.
                         // TimedRaceTime non-zero means RaceLap is 0 and valid.
                         if (Race && TimedRaceTime == 0 && (RaceLap < 1 || RaceLap > 999))
                             result = "The number of Laps must be between 1 and 999";
                         break;
-                    case "ccTimedRaceTime":
+                    case "TimedRaceTime":
                         if (TimedRaceTime < 1 && Race && RaceLap == 0)
                             result = "The time of Race session must be equal or greater than 1";
                         break;

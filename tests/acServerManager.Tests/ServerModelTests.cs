@@ -205,6 +205,16 @@ namespace acServerManager.Tests
         }
 
         [Fact]
+        public void carFolderWithCapitalsGetsItsTyres()
+        {
+            Directory.CreateDirectory(Path.Combine(game.Root.FullName, "content", "cars", "Mod_GT", "skins", "grey"));
+            game.write(@"server/manager/ks_tyres.ini", "[Mod_GT]\nSM=Semislick\n");
+            ServerModel sm = game.createServer();
+            GameFolder.check(sm, "Mod_GT");
+            Assert.Equal(new[] { "SM" }, sm.TyresValues.Select(t => t.ShortName));
+        }
+
+        [Fact]
         public void fixedSetupsNeedACarModelAndADefault()
         {
             ServerModel sm = game.createServer();
@@ -310,9 +320,9 @@ namespace acServerManager.Tests
             sm.DynTrkStart = 70;
             Assert.NotEqual("", errors["DynTrkStart"]);
             sm.RaceLap = 0;
-            Assert.NotEqual("", errors["ccRaceLap"]);
+            Assert.NotEqual("", errors["RaceLap"]);
             sm.TimedRaceTime = 10;
-            Assert.Equal("", errors["ccRaceLap"]);
+            Assert.Equal("", errors["RaceLap"]);
             sm.WelcomePath = Path.Combine(game.Root.FullName, "missing.txt");
             Assert.NotEqual("", errors["WelcomePath"]);
         }
