@@ -93,6 +93,8 @@ namespace acServerManager
             catch (Exception ex)
             {
                 Trace.TraceError("App Start" + ex.Message);
+                // A batch run that failed must still end.
+                Shutdown();
             }
         }
 

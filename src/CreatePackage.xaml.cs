@@ -67,9 +67,11 @@ namespace acServerManager
         }
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // This runs after DoWork ends, whether it finished or threw. The error in e is not
-            // inspected.
-            MessageBox.Show("Package is complete", "Completed");
+            // This runs after DoWork ends, whether it finished or threw.
+            if (e.Error != null)
+                MessageBox.Show("Package not complete!\n" + e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            else
+                MessageBox.Show("Package is complete", "Completed");
             Close();
         }
         // Do this work on a background thread...
@@ -306,8 +308,9 @@ namespace acServerManager
                     }
                     serverSubDir = new DirectoryInfo(serverCarDir.FullName + "\\skins");
                     serverSubDir.Create();
-                    // A car that reaches this point without a skins folder makes GetDirectories
-                    // throw, which ends the whole build.
+                    // A car without a skins folder keeps its empty skins folder.
+                    if (!Directory.Exists(carDir.FullName + "\\skins"))
+                        continue;
                     foreach (DirectoryInfo dirSkins in new DirectoryInfo(carDir.FullName + "\\skins").GetDirectories())
                     {
                         //check for preview image and copy/resize to 300px version
@@ -348,7 +351,7 @@ namespace acServerManager
                 (sender as BackgroundWorker).ReportProgress(++count, "Creating fake AssettoCorsa.exe");
                 // An empty AssettoCorsa.exe is placed at the package root.
                 serverFile = new FileInfo(serverDir.FullName + "\\AssettoCorsa.exe");
-                serverFile.Create();
+                serverFile.Create().Close();
 
                 // Create server
                 (sender as BackgroundWorker).ReportProgress(++count, "Creating server");

@@ -539,9 +539,10 @@ namespace acServerManager
                     }
                 }
 
-                if (serverconfig.ExternalLink.Trim() != "")
+                Uri link;
+                if (Uri.TryCreate(serverconfig.ExternalLink.Trim(), UriKind.Absolute, out link))
                 {
-                    webUserPanel.Navigate(new Uri(serverconfig.ExternalLink.Trim()));
+                    webUserPanel.Navigate(link);
                 }
 
                 this.isServerRunning();
@@ -584,19 +585,19 @@ namespace acServerManager
 
             DirectoryInfo[] presets = presetDir.GetDirectories();
             ushort maxFolder = 0;
+            ushort number;
             string[] split;
             string accodamento;
             foreach (DirectoryInfo preset in presets)
             {
                 split = preset.Name.Split('_');
-                if (split.Length == 2 && split[0] == "SERVER")
-                    ushort.TryParse(split[1], out maxFolder);
+                if (split.Length == 2 && split[0] == "SERVER" && ushort.TryParse(split[1], out number) && number > maxFolder)
+                    maxFolder = number;
             }
 
             maxFolder++;
-            // Takes the number parsed from the last matching SERVER_nn folder in enumeration
-            // order, not the largest, then adds one; "SERVER_07" last gives "SERVER_08", and
-            // PadLeft(2) only pads, so 100 becomes "SERVER_100".
+            // Takes the largest number of the SERVER_nn folders, then adds one; "SERVER_07" gives
+            // "SERVER_08", and PadLeft(2) only pads, so 100 becomes "SERVER_100".
             accodamento = "SERVER_" + maxFolder.ToString().PadLeft(2, '0');
             presetDir = new DirectoryInfo(presetDir.FullName + "\\" + accodamento);
             presetDir.Create();
@@ -716,7 +717,7 @@ namespace acServerManager
                 entry = new FileInfo(mainDirectory.FullName + "\\server\\etemp.tmp");
                 err = serverconfig.saveConfig(config, entry);
 
-                PresetModel newPreset = createPreset(config, entry);
+                PresetModel newPreset = err == "" ? createPreset(config, entry) : null;
                 if (newPreset != null && newPreset.Name != "")
                 {
                     serverconfig.PresetsValues.Add(newPreset);
@@ -752,9 +753,10 @@ namespace acServerManager
                 }
             }
 
-            if (serverconfig.ExternalLink.Trim() != "")
+            Uri link;
+            if (Uri.TryCreate(serverconfig.ExternalLink.Trim(), UriKind.Absolute, out link))
             {
-                webUserPanel.Navigate(new Uri(serverconfig.ExternalLink.Trim() ?? ""));
+                webUserPanel.Navigate(link);
             }
 
             return err;
@@ -839,6 +841,7 @@ namespace acServerManager
         {
             try
             {
+                messages.Clear();
                 directoryServer = new DirectoryInfo(mainDirectory.FullName + "\\server");
                 // directoryServer's parent is mainDirectory itself, so this assignment keeps the
                 // same folder.
@@ -898,8 +901,6 @@ namespace acServerManager
                     errCars = errTracks = string.Empty;
                     if (messages.Count > 0)
                     {
-                        // messages is a field that is never cleared, so failures from earlier runs
-                        // are repeated in later reports.
                         errCars = string.Join("", messages);
                     }
                     if (!noMessage)
@@ -1345,11 +1346,11 @@ namespace acServerManager
 
                     if (configFile.Exists)
                     {
-                        // The entry list is copied only when the config exists, and without an
-                        // existence check, so a preset folder missing its entry list throws here.
+                        // The entry list is copied only when the config and the entry list exist.
                         configFile.CopyTo(serverfolder.FullName + "\\cfg\\" + Ini.CFG_FILENAME, true);
                         configFile = new FileInfo(serverconfig.SelectedPreset.Folder.FullName + "\\" + Ini.ENTRY_FILENAME);
-                        configFile.CopyTo(serverfolder.FullName + "\\cfg\\" + Ini.ENTRY_FILENAME, true);
+                        if (configFile.Exists)
+                            configFile.CopyTo(serverfolder.FullName + "\\cfg\\" + Ini.ENTRY_FILENAME, true);
 
                         if (!String.IsNullOrWhiteSpace(serverconfig.WelcomePath))
                         {
@@ -1451,7 +1452,7 @@ namespace acServerManager
                     p.Kill();
                 }
             }
-            setRunningButton(false);
+            setRunningButton(!close);
         }
 
         // updating the content to the server
@@ -1478,12 +1479,12 @@ namespace acServerManager
                     string folder = serverconfig.FTPFolder + "\\cfg";
                     if (ftp.directoryListSimple(folder)[0] == FTP.ERROR)
                         ftp.createDirectory(folder);
-                    // Old files are deleted first so the upload replaces them; each upload
-                    // overwrites res, so only the last upload decides the result.
+                    // Old files are deleted first so the upload replaces them; every upload must
+                    // succeed for res to stay true.
                     ftp.delete(folder + "\\" + Ini.CFG_FILENAME);
                     ftp.delete(folder + "\\" + Ini.ENTRY_FILENAME);
                     res = ftp.upload(folder + "\\" + Ini.CFG_FILENAME, serverconfig.SelectedPreset.Folder.FullName + "\\" + Ini.CFG_FILENAME);
-                    res = ftp.upload(folder + "\\" + Ini.ENTRY_FILENAME, serverconfig.SelectedPreset.Folder.FullName + "\\" + Ini.ENTRY_FILENAME);
+                    res &= ftp.upload(folder + "\\" + Ini.ENTRY_FILENAME, serverconfig.SelectedPreset.Folder.FullName + "\\" + Ini.ENTRY_FILENAME);
                     // welcome.txt
                     if (!String.IsNullOrWhiteSpace(serverconfig.WelcomePath))
                     {
@@ -1491,7 +1492,7 @@ namespace acServerManager
                         if (welcome.Exists)
                         {
                             ftp.delete(folder + "\\" + welcome.Name);
-                            res = ftp.upload(folder + "\\" + welcome.Name, welcome.FullName);
+                            res &= ftp.upload(folder + "\\" + welcome.Name, welcome.FullName);
                         }
                     }
 
@@ -1512,6 +1513,7 @@ namespace acServerManager
                 }
                 catch (Exception ex)
                 {
+                    res = false;
                 }
             }
 
@@ -1626,6 +1628,11 @@ namespace acServerManager
             }
             else
             {
+                return;
+            }
+            if (serverconfig.ExServerExe.Trim() == String.Empty)
+            {
+                MessageBox.Show("Server path does not exist", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             FileInfo executableExt = new FileInfo(serverconfig.ExServerExe);
@@ -1909,10 +1916,11 @@ namespace acServerManager
 
                     if (txtShortCutBallast.Text == "")
                         txtShortCutBallast.Text = "0";
-                    // The numeric input filter keeps the text to digits, but ushort.Parse still
-                    // throws on values above 65535; a negative result cannot occur for ushort, so
-                    // only the upper clamp to MaxBallast has effect.
-                    entry.Ballast = ushort.Parse(txtShortCutBallast.Text);
+                    // The numeric input filter keeps the text to digits, so a failed parse is a value
+                    // above 65535, taken as the largest; a negative result cannot occur for ushort,
+                    // so only the upper clamp to MaxBallast has effect.
+                    ushort ballast;
+                    entry.Ballast = ushort.TryParse(txtShortCutBallast.Text, out ballast) ? ballast : ushort.MaxValue;
                     if (entry.Ballast < 0) entry.Ballast = 0;
                     if (entry.Ballast > entry.MaxBallast) entry.Ballast = entry.MaxBallast;
                 }

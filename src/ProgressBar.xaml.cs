@@ -58,7 +58,10 @@ namespace acServerManager
         }
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            MessageBox.Show("Upload Completed", "Completed");
+            if (e.Error != null)
+                MessageBox.Show("Upload not completed!\n" + e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            else
+                MessageBox.Show("Upload Completed", "Completed");
             Close();
         }
         // Do this work on a background thread...
@@ -68,9 +71,10 @@ namespace acServerManager
             // model.
             FTP ftp = new FTP("ftp://" + sm.FTPHost + "/", sm.FTPLogin, sm.FTPPsw);
 
-            // The folder listing runs outside the try block. A failure here escapes the handler
-            // that wraps the rest of the upload.
-            ftp.directoryListSimple(sm.FTPFolder);
+            // A folder that can't be listed (wrong host, login or folder) stops the upload before
+            // anything is deleted.
+            if (ftp.directoryListSimple(sm.FTPFolder)[0] == FTP.ERROR)
+                throw new Exception("Can't list the FTP folder " + sm.FTPFolder);
             try
             {
                 string ftpFolder = "";
@@ -206,6 +210,8 @@ namespace acServerManager
             }
             catch (System.Exception)
             {
+                // passed on, so the completion reports it
+                throw;
             }
         }
         // Called back on the UI thread to update the UI.

@@ -1120,12 +1120,13 @@ namespace acServerManager.Models
         }
 
         /// <summary>
-        /// Every subfolder of the car's "skins" folder becomes a skin. The folder must exist, or
-        /// GetDirectories throws DirectoryNotFoundException.
+        /// Every subfolder of the car's "skins" folder becomes a skin; a car without that folder
+        /// has none.
         /// </summary>
         public void addSkins(CarModel car)
         {
-            var skins = new DirectoryInfo(car.Folder.FullName + @"\skins").GetDirectories();
+            var skinsFolder = new DirectoryInfo(car.Folder.FullName + @"\skins");
+            var skins = skinsFolder.Exists ? skinsFolder.GetDirectories() : new DirectoryInfo[0];
             // The skins are gathered in this list first and then appended to SkinsValues in this
             // list's order.
             ObservableSortedList<SkinModel> skinList = new ObservableSortedList<SkinModel>();
@@ -1351,8 +1352,8 @@ namespace acServerManager.Models
         public IniData ks_tyres;
         public IniData mod_tyres;
         /// <summary>
-        /// Loads config and entry list from the preset folder. Any exception is traced and gives
-        /// false; settings read before the failure stay applied.
+        /// Loads config and entry list from the preset folder. Any exception is traced, ends the
+        /// loading and gives false; settings read before the failure stay applied.
         /// </summary>
         public bool loadConfig(PresetModel preset)
         {
@@ -1366,6 +1367,7 @@ namespace acServerManager.Models
             catch (Exception ex)
             {
                 Trace.TraceError("Load Config " + ex.Message);
+                isLoading = false;
                 return false;
             }
         }
@@ -2213,7 +2215,7 @@ namespace acServerManager.Models
                     {
                         entry.Delete();
                     }
-                    entry.Create();
+                    entry.Create().Close();
                 }
                 error = "" ;
             }

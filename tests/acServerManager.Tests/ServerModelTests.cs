@@ -129,6 +129,10 @@ namespace acServerManager.Tests
             ServerModel sm = game.createServer();
             GameFolder.check(sm, "car_a");
             CarModel b = GameFolder.check(sm, "car_b");
+            // a car folder without skins gives no skins
+            sm.CarsValues.Add(new CarModel("car_c", Directory.CreateDirectory(Path.Combine(game.Root.FullName, "content", "cars", "car_c"))));
+            GameFolder.check(sm, "car_c");
+            Assert.Equal(3, sm.SkinsValues.Count);
             GameFolder.addEntry(sm, "car_a", "red");
             GameFolder.addEntry(sm, "car_b", "white");
             GameFolder.addEntry(sm, "car_a", "blue");
@@ -169,8 +173,12 @@ namespace acServerManager.Tests
             Assert.Equal(new ushort[] { 0, 1 }, sm.EntrySkinValues.Select(e => e.Number));
 
             // without pick-up mode only the entries with a GUID are written
-            sm.EntrySkinValues[1].Driver.GUID = "76561";
             DirectoryInfo folder = game.presetFolder("SERVER_01");
+            Assert.Equal("", sm.saveConfig(new PresetModel(folder)));
+            // the empty entry list is closed, so it can be opened at once
+            using (FileStream empty = File.Open(Path.Combine(folder.FullName, "entry_list.ini"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Equal(0, empty.Length);
+            sm.EntrySkinValues[1].Driver.GUID = "76561";
             Assert.Equal("", sm.saveConfig(new PresetModel(folder)));
             IniData entries = readIni(folder, "entry_list.ini");
             Assert.Equal("blue", entries["CAR_0"]["SKIN"]);
